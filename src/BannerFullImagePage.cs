@@ -55,9 +55,8 @@ namespace Quaveno
                 };
                 coverImage.Error += (object sender, FFImageLoading.Forms.CachedImageEvents.ErrorEventArgs args) =>
                 {
-                    // This sets the page's own HeightRequest, not the image's, to a 4:3 height,
-                    // e.g. 270 for 360.
-                    HeightRequest = screenWidth * 0.75;
+                    // A picture that fails to load keeps a 4:3 height, e.g. 270 for 360.
+                    coverImage.HeightRequest = screenWidth * 0.75;
                 };
                 Label nameLabel = new Label
                 {

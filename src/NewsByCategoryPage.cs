@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using System.Threading.Tasks;
 using System.Text.RegularExpressions;
-using Quaveno.Droid;
 using System.Linq;
 using Newtonsoft.Json;
 using System.Collections.ObjectModel;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using FFImageLoading.Transformations;
 using FFImageLoading;
 using FFImageLoading.Work;
-using Quaveno.Droid;
 
 namespace Quaveno
 {
