@@ -19,6 +19,7 @@ public static class NewsServer
     public static WebApplication Create(string[] args)
     {
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
+        builder.Logging.SetMinimumLevel(LogLevel.Warning);
         var app = builder.Build();
         string dataFolder = Path.Combine(AppContext.BaseDirectory, "data");
         JsonObject data = JsonNode.Parse(File.ReadAllText(Path.Combine(dataFolder, "news.json"))).AsObject();
