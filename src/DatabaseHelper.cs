@@ -14,7 +14,7 @@ namespace Quaveno
 
         public DatabaseHelper()
         {
-            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "news.db3");
+            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "news.db3");
             database = new SQLiteConnection(path);
             database.CreateTable<News>();
             database.CreateTable<Category>();

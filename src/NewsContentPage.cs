@@ -26,8 +26,7 @@ namespace Quaveno
             var shareItem = new ToolbarItem
             {
                 Text = "Share",
-                Order = ToolbarItemOrder.Primary,
-                Icon = Device.OnPlatform<string>("images/", "ic_share.png", null)
+                Order = ToolbarItemOrder.Primary
             };
             shareItem.Clicked += (sender, e) => ShareContentHelper.ShareContent(news.title + "\n" + news.url);
             ToolbarItems.Add(shareItem);

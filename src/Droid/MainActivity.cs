@@ -10,6 +10,14 @@ using FFImageLoading.Forms.Droid;
 using Android.Text;
 using Android.Content;
 
+[assembly: ExportRenderer(typeof(Quaveno.CustomTruncLabel), typeof(Quaveno.Droid.CustomTruncLabel_Droid))]
+[assembly: ExportRenderer(typeof(Quaveno.HtmlLabel), typeof(Quaveno.Droid.HtmlLabel_droid))]
+[assembly: Dependency(typeof(Quaveno.Droid.GetScreenSize_Android))]
+[assembly: Dependency(typeof(Quaveno.Droid.MediaShare_Android))]
+[assembly: Dependency(typeof(Quaveno.Droid.NetworkConnectionListener_Android))]
+[assembly: Dependency(typeof(Quaveno.Droid.ProgressDialog_Android))]
+[assembly: Dependency(typeof(Quaveno.Droid.ShowToast_Android))]
+
 namespace Quaveno.Droid
 {
     /// <summary>
@@ -197,7 +205,7 @@ namespace Quaveno.Droid
     }
 
 
-    [Activity(Icon = "@drawable/ic_launcher", Theme = "@style/customTheme", MainLauncher = false,
+    [Activity(Icon = "@drawable/ic_launcher", Theme = "@style/customTheme", MainLauncher = true,
               ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize)]
     public class MainActivity : FormsAppCompatActivity
     {

@@ -272,7 +272,7 @@ namespace NewsDevice
     /// </summary>
     class AppStorage : IIsolatedStorageFile
     {
-        readonly string root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ".isolated");
+        readonly string root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), ".isolated");
 
         string full(string path)
         {
