@@ -50,7 +50,7 @@ namespace NewsDevice
 
         /// <summary>
         /// Sets Forms up as the Android host does, registers the device services, points the app at
-        /// the web service and loads it.
+        /// the web service and queues its loading, which the loop runs next.
         /// </summary>
         public static Phone Start(string baseUrl, TextWriter output)
         {
@@ -72,7 +72,6 @@ namespace NewsDevice
                 phone.app = new App();
                 Application.SetCurrentApplication(phone.app);
             });
-            phone.Loop.RunUntilIdle();
             return phone;
         }
 

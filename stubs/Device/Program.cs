@@ -23,6 +23,7 @@ namespace NewsDevice
             }) { IsBackground = true };
             reader.Start();
 
+            phone.Loop.RunUntilIdle();
             Console.Write(phone.Screen());
             while (!phone.Closed)
             {
