@@ -40,12 +40,12 @@ namespace NewsApp.Tests
         /// <summary>Each network check asks this; online unless a test says otherwise.</summary>
         public Func<bool> Online { set { network.answer = value; } }
 
-        public AppDriver(string baseUrl = null)
+        public AppDriver(string baseUrl = null, Func<bool> online = null)
         {
             string url = baseUrl ?? ServerUrl;
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataFolder);
             Phone = Phone.Start(url, Output);
-            network.answer = () => true;
+            network.answer = online ?? (() => true);
             DependencyService.RegisterSingleton<INetworkConnectionListener>(network);
             Phone.Loop.RunUntilIdle();
         }
@@ -75,6 +75,17 @@ namespace NewsApp.Tests
         }
 
         public string Started() => WaitFor("== DashboardPage");
+
+        /// <summary>The first view of type T on the page, depth first.</summary>
+        public static T Find<T>(Element element, Func<T, bool> match = null) where T : Element
+        {
+            if (element is T found && (match == null || match(found)))
+            {
+                return found;
+            }
+            var children = element is ListView list ? new[] { list.HeaderElement } : ((IElementController)element).LogicalChildren.ToArray();
+            return children.Where(c => c != null).Select(c => Find(c, match)).FirstOrDefault(f => f != null);
+        }
 
         public SQLiteConnection Database() => new SQLiteConnection(Path.Combine(dataFolder, "news.db3"));
 
