@@ -79,6 +79,10 @@ namespace Quaveno
 		}
 
 		private void startBreakingNewsTimer(){
+			// A refresh starts the strip again: the timer it had stops first, so it still turns once every 5 s.
+			if (breakingNewsTimer != null) {
+				breakingNewsTimer.Stop ();
+			}
 			if (breakingNewsList != null && breakingNewsList.Count > 1) {
 				breakingNewsTimer = new CustomTimer (TimeSpan.FromMilliseconds (5000), slideBreakingNews);
 				breakingNewsTimer.Start ();

@@ -91,6 +91,9 @@ namespace NewsApp.Tests
         {
             using var app = new AppDriver();
             app.Started();
+            // A refresh gives the strip new stories; it still turns once every five seconds.
+            app.Run("refresh");
+            app.Phone.Loop.RunFor(TimeSpan.FromSeconds(0.5));
             var header = (View)AppDriver.Find<ListView>(app.Top).Header;
             var carousels = ((StackLayout)header).Children.OfType<CarouselViewControl>().ToArray();
             var positions = carousels.Select(c => new List<int>()).ToArray();
@@ -99,7 +102,7 @@ namespace NewsApp.Tests
                 var seen = positions[i];
                 carousels[i].PositionSelected += (sender, position) => seen.Add(position);
             }
-            app.Phone.Loop.RunFor(TimeSpan.FromSeconds(20.5));
+            app.Phone.Loop.RunFor(TimeSpan.FromSeconds(21));
             Assert.Equal(new[] { 1, 2, 1, 0 }, positions[0]);
             Assert.Equal(new[] { 1, 2, 1, 0 }, positions[1]);
         }
