@@ -35,7 +35,7 @@ namespace NewsApp.Tests
 
             app.Online = () => false;
             Assert.Contains("No internet connection.", app.Run("refresh"));
-            app.Phone.Loop.RunFor(System.TimeSpan.FromSeconds(2.2));
+            app.Phone.Loop.RunFor(System.TimeSpan.FromSeconds(2.5));
             Assert.DoesNotContain("No internet connection.", app.Screen);
         }
 

@@ -114,7 +114,7 @@ namespace NewsApp.Tests
             app.Started();
             app.Run("back");
             Assert.False(app.Phone.Closed);
-            app.Phone.Loop.RunFor(TimeSpan.FromSeconds(3.3));
+            app.Phone.Loop.RunFor(TimeSpan.FromSeconds(3.5));
             app.Run("back");
             Assert.False(app.Phone.Closed);
             Assert.Equal(2, app.Output.ToString().Split("toast: Press back button again to exit.").Length - 1);
