@@ -28,8 +28,6 @@ namespace NewsDevice
         public Thread Thread { get; private set; }
         /// <summary>Runs after every action, so the host can follow what it changed.</summary>
         public Action AfterEach;
-        /// <summary>What an action threw, in order; the app goes on, as a logged crash would not.</summary>
-        public List<Exception> Errors { get; } = new List<Exception>();
 
         public override void Post(SendOrPostCallback callback, object state)
         {
@@ -129,7 +127,7 @@ namespace NewsDevice
                 }
                 catch (Exception e)
                 {
-                    Errors.Add(e);
+                    // The app goes on after what an action threw, which is printed.
                     Console.Error.WriteLine("error: " + e);
                 }
             }
