@@ -118,7 +118,7 @@ namespace Quaveno
                 var selectedNews = e.SelectedItem as News;
                 if (selectedNews != null)
                 {
-                    Navigation.PushAsync(new NewsContentPage(selectedNews, relatedNews.Where(n => n != selectedNews).ToList(), categoryName));
+                    Navigation.PushAsync(new NewsContentPage(selectedNews, relatedNews.Where(n => n != selectedNews).ToList(), selectedNews.categoryName));
                 }
                 ((ListView)sender).SelectedItem = null;
             };

@@ -25,7 +25,7 @@ namespace NewsApp.Tests
             app.Run("back");
             app.Run("tap Facebook");
             app.Run("tap Twitter");
-            Assert.Contains("browser: https://www.facebook.com/zalriza\nbrowser: https://twitter.com/zalriza", app.Output.ToString());
+            Assert.Contains("browser: https://www.facebook.com/example.news\nbrowser: https://twitter.com/example.news", app.Output.ToString());
 
             int firstKey = app.Database().Table<News>().Min(n => n._id);
             app.Run("refresh");
@@ -106,7 +106,8 @@ namespace NewsApp.Tests
             app.Run("tap Share");
             Assert.Contains("share: Film story 3 https://news.example.com/story/39", app.Output.ToString());
             screen = app.Run("tap Music story 3");
-            Assert.Contains("Music story 3\nDecember 10, 2016", screen);
+            Assert.Contains("== NewsContentPage: Music", screen);
+            Assert.Contains("Music\nMusic story 3\nDecember 10, 2016", screen);
             Assert.DoesNotContain("- Music story 3 |", screen);
             Assert.Contains("- Economy story 3 |", screen);
             Assert.Contains("== FullImagePage", app.Run("tap picture"));

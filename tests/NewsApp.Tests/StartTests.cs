@@ -20,7 +20,7 @@ namespace NewsApp.Tests
             using var db = app.Database();
             Assert.Equal(10, db.Table<News>().Count());
             Assert.Equal(new[] { "Election day", "Cup final", "Film festival" }, db.Table<BannerImage>().ToList().Select(b => b.name));
-            Assert.Equal(new[] { "https://www.facebook.com/zalriza", "https://twitter.com/zalriza" }, db.Table<SocialMediaResponse>().ToList().Select(s => s.data));
+            Assert.Equal(new[] { "https://www.facebook.com/example.news", "https://twitter.com/example.news" }, db.Table<SocialMediaResponse>().ToList().Select(s => s.data));
             // The tree is flattened: a parent marked hasChild, each sub-category pointing at it.
             var categories = db.Table<Category>().ToList();
             Assert.Equal(new[] { "News", "Politics", "Economy", "Sports", "Entertainment", "Music", "Film", "Technology", "Health" }, categories.Select(c => c.nepalias_en));
