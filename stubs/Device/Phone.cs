@@ -200,7 +200,7 @@ namespace NewsDevice
         void pinch(View view, double scale)
         {
             // Lays the page out at the screen's size, so the zoomed view knows its bounds.
-            visiblePage().Layout(new Rectangle(0, 0, NewsDevice.Screen.WidthPx / NewsDevice.Screen.Density, NewsDevice.Screen.HeightPx / NewsDevice.Screen.Density));
+            visiblePage().Layout(new Rectangle(Point.Zero, Xamarin.Forms.Device.Info.ScaledScreenSize));
             var recognizer = view.GestureRecognizers.OfType<PinchGestureRecognizer>().First();
             var middle = new Point(0.5, 0.5);
             recognizer.SendPinchStarted(view, middle);

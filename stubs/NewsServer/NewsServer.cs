@@ -43,13 +43,13 @@ public static class NewsServer
         // Newest first: a higher id is a later story.
         List<JsonNode> stories = data["stories"].AsArray().OrderByDescending(s => long.Parse((string)s["id"])).ToList();
 
-        app.MapGet("/category", () => success("data", categories.DeepClone()));
-        app.MapGet("/banner", (HttpRequest request) => success("data", new JsonArray(data["banners"].AsArray()
+        app.MapGet("/category", () => success(categories.DeepClone()));
+        app.MapGet("/banner", (HttpRequest request) => success(new JsonArray(data["banners"].AsArray()
             .Select(b => (JsonNode)new JsonObject { ["name"] = b["name"].DeepClone(), ["image"] = pictureUrl(request, b["image"]) }).ToArray())));
-        app.MapGet("/facebook", () => success("data", data["facebook"].DeepClone()));
-        app.MapGet("/twitter", () => success("data", data["twitter"].DeepClone()));
+        app.MapGet("/facebook", () => success(data["facebook"].DeepClone()));
+        app.MapGet("/twitter", () => success(data["twitter"].DeepClone()));
         app.MapGet("/latestnews", (HttpRequest request) =>
-            success("data", storyList(request, stories.Take(PageSize)), "total", stories.Count));
+            success(storyList(request, stories.Take(PageSize)), stories.Count));
         app.MapGet("/breakingnews", (HttpRequest request) =>
         {
             var answer = new JsonObject { ["code"] = 200, ["status"] = "success" };
@@ -67,7 +67,7 @@ public static class NewsServer
                 return Results.Json(new JsonObject { ["code"] = 404, ["status"] = "error", ["message"] = "Unknown category." }, statusCode: 404);
             }
             List<JsonNode> inCategory = stories.Where(s => (string)s["category"] == category).ToList();
-            return success("data", storyList(request, inCategory.Skip(Math.Max(0, offset ?? 0)).Take(PageSize)), "total", inCategory.Count);
+            return success(storyList(request, inCategory.Skip(Math.Max(0, offset ?? 0)).Take(PageSize)), inCategory.Count);
         });
 
         JsonArray storyList(HttpRequest request, IEnumerable<JsonNode> list)
@@ -93,12 +93,12 @@ public static class NewsServer
         return app;
     }
 
-    static IResult success(string key, JsonNode value, string key2 = null, int total = 0)
+    static IResult success(JsonNode data, int? total = null)
     {
-        var answer = new JsonObject { ["code"] = 200, ["status"] = "success", [key] = value };
-        if (key2 != null)
+        var answer = new JsonObject { ["code"] = 200, ["status"] = "success", ["data"] = data };
+        if (total != null)
         {
-            answer[key2] = total;
+            answer["total"] = total;
         }
         return Results.Json(answer);
     }
