@@ -38,8 +38,8 @@ namespace Quaveno
                     RetryDelay = 4000,
                     RetryCount = 2,
 
-                    LoadingPlaceholder = Device.OnPlatform("images/", "ic_loading.png", null),
-                    ErrorPlaceholder = Device.OnPlatform("images/", "ic_error.png", null)
+                    LoadingPlaceholder = Device.OnPlatform("images/noimg.png", "ic_loading.png", null),
+                    ErrorPlaceholder = Device.OnPlatform("images/noimg.png", "ic_error.png", null)
                 };
                 coverImage.SetBinding(CachedImage.SourceProperty, "image");
                 coverImage.Success += (sender, arg) =>

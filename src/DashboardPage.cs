@@ -115,11 +115,11 @@ namespace Quaveno
 		private void addToolbarItems(){
 			var facebookItem = new ToolbarItem ();
 			facebookItem.Text = "Facebook";
-			facebookItem.Icon = Device.OnPlatform<string> ("images/", "ic_fb.png", null);
+			facebookItem.Icon = Device.OnPlatform<string> ("images/ic_fb.png", "ic_fb.png", null);
 			facebookItem.Order = ToolbarItemOrder.Primary;
 			var twitterItem = new ToolbarItem ();
 			twitterItem.Text = "Twitter";
-			twitterItem.Icon = Device.OnPlatform<string> ("images/", "ic_twitter.png", null);
+			twitterItem.Icon = Device.OnPlatform<string> ("images/ic_twitter.png", "ic_twitter.png", null);
 			twitterItem.Order = ToolbarItemOrder.Primary;
 
 			facebookItem.Clicked += facebookItem_clicked;
@@ -270,7 +270,7 @@ namespace Quaveno
 						HorizontalOptions=LayoutOptions.CenterAndExpand,
 						Children = {
 							new Image{ 
-								Source = Device.OnPlatform<string> ("images/", "ic_no_net_white.png", null), 
+								Source = Device.OnPlatform<string> ("images/ic_no_net_white.png", "ic_no_net_white.png", null), 
 								Aspect = Aspect.AspectFit,
 								HeightRequest = Device.OnPlatform<int> (30, 30, 0),
 								WidthRequest = Device.OnPlatform<int> (30, 30, 0)
@@ -311,7 +311,7 @@ namespace Quaveno
 				((ListView)sender).SelectedItem = null;
 			};
 
-			if (newsList == null) {
+			if (newsList.Count == 0) {
 				newsListView.Footer = new StackLayout {
 					Children = {
 						new Label { 
@@ -402,8 +402,8 @@ namespace Quaveno
 					FadeAnimationEnabled = true,
 					RetryDelay = 2000,
 					RetryCount = 2,
-					LoadingPlaceholder = Device.OnPlatform<string>("images/", "ic_loading.png", null),
-					ErrorPlaceholder = Device.OnPlatform<string>("images/", "ic_error.png", null),
+					LoadingPlaceholder = Device.OnPlatform<string>("images/noimg.png", "ic_loading.png", null),
+					ErrorPlaceholder = Device.OnPlatform<string>("images/noimg.png", "ic_error.png", null),
 				};
 
 				StackLayout labelLayout = new StackLayout {
@@ -537,8 +537,8 @@ namespace Quaveno
 					foreach (News n in breakingNewsList) {
 						if(string.Equals(newsTitleLabel.Text,n.title)){
 							// Related stories are always taken around the first latest story, not
-							// the breaking item. This needs newsList to have at least one entry.
-							await Navigation.PushAsync(new NewsContentPage(n,getFiveNews(newsList[0]), n.categoryName));
+							// the breaking item; with no latest stories there are none.
+							await Navigation.PushAsync(new NewsContentPage(n,getFiveNews(newsList.FirstOrDefault() ?? n), n.categoryName));
 							break;
 						}
 					}
@@ -741,6 +741,7 @@ namespace Quaveno
 							newsList = new ObservableCollection<News> ();
 							addToNewsList (latestNewsList);
 							newsListView.ItemsSource = newsList;
+							newsListView.Footer = null;
 							insertLatestNewsIntoDb (latestNewsList);
 							ShowToastHelper.showToast ("Latest news refreshed!!");
 							if (listener != null) {

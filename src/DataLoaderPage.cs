@@ -266,13 +266,12 @@ namespace Quaveno
                         {
                             if (newsResponse.status.ToLower().Equals("success"))
                             {
-                                // Unlike the other steps, the next request starts before this
-                                // step's data is stored. The list and cache are filled right after
-                                // the call returns.
-                                getData(Api.BreakingNews);
-
+                                // As in the other steps, the next request starts once this
+                                // step's list and cache are filled.
                                 latestNewsList = newsResponse.data;
                                 insertLatestNewsIntoDb(latestNewsList);
+
+                                getData(Api.BreakingNews);
                             }
                             else
                             {

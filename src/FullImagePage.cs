@@ -30,8 +30,8 @@ namespace Quaveno
                 RetryDelay = 4000,
                 RetryCount = 2,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
-                LoadingPlaceholder = Device.OnPlatform("images/", "ic_loading.png", null),
-                ErrorPlaceholder = Device.OnPlatform("images/", "ic_error.png", null)
+                LoadingPlaceholder = Device.OnPlatform("images/noimg.png", "ic_loading.png", null),
+                ErrorPlaceholder = Device.OnPlatform("images/noimg.png", "ic_error.png", null)
             };
 
             coverImage.Success += onImageLoadSuccess;

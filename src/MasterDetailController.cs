@@ -12,11 +12,16 @@ namespace Quaveno
     {
         private static string TAG = "MasterDetailController";
         List<News> latestNewsList, breakingNewsList;
+        List<BannerImage> bannerList;
+        string facebookMedia, twitterMedia;
 
         public MasterDetailController(List<Category> categoryList, List<BannerImage> bannerList, string facebookMedia, string twitterMedia, List<News> latestNews, List<News> breakingNews)
         {
             latestNewsList = latestNews;
             breakingNewsList = breakingNews;
+            this.bannerList = bannerList;
+            this.facebookMedia = facebookMedia;
+            this.twitterMedia = twitterMedia;
 
             Icon = Device.OnPlatform("images/icon.png", "ic_launcher.png", null);
 
@@ -31,6 +36,40 @@ namespace Quaveno
                 BarTextColor = Color.FromHex("0789C0"),
                 Title = "Zalriza"
             };
+
+            // These gesture subscriptions are registered again in OnAppearing, after
+            // OnDisappearing removes them. The navigation subscriptions are made there alone, so
+            // each time this page appears again, drawer taps still change the detail page.
+            MessagingCenter.Subscribe<string>(this, "IsGestureEnabled_False", (arg) =>
+                {
+                    IsGestureEnabled = false;
+                });
+
+            MessagingCenter.Subscribe<string>(this, "IsGestureEnabled_True", (arg) =>
+                {
+                    IsGestureEnabled = true;
+                });
+            AppLog.writeLog(TAG, "end constructor");
+        }
+
+        /// <summary>
+        /// Called by the dashboard, which receives this page as its listener, so a dashboard
+        /// rebuilt later shows the refreshed list.
+        /// </summary>
+        public void onBreakingNewsRefreshed(List<News> breakingNews)
+        {
+            breakingNewsList = breakingNews;
+        }
+
+        public void onLatestNewsRefreshed(List<News> latestNews)
+        {
+            latestNewsList = latestNews;
+        }
+
+        protected override void OnAppearing()
+        {
+            AppLog.writeLog(TAG, "onAppearing");
+            base.OnAppearing();
 
             // Rebuilds the dashboard from the lists held in the fields. Because the refresh
             // callbacks update those fields, the new dashboard picks up refreshed news rather than
@@ -67,40 +106,6 @@ namespace Quaveno
                 IsPresented = false;
             });
 
-
-            // These gesture subscriptions are registered again in OnAppearing, after
-            // OnDisappearing removes them. The navigation subscriptions are not re-added, so once
-            // this page disappears, drawer taps no longer change the detail page.
-            MessagingCenter.Subscribe<string>(this, "IsGestureEnabled_False", (arg) =>
-                {
-                    IsGestureEnabled = false;
-                });
-
-            MessagingCenter.Subscribe<string>(this, "IsGestureEnabled_True", (arg) =>
-                {
-                    IsGestureEnabled = true;
-                });
-            AppLog.writeLog(TAG, "end constructor");
-        }
-
-        /// <summary>
-        /// Called by the dashboard, which receives this page as its listener, so a dashboard
-        /// rebuilt later shows the refreshed list.
-        /// </summary>
-        public void onBreakingNewsRefreshed(List<News> breakingNews)
-        {
-            breakingNewsList = breakingNews;
-        }
-
-        public void onLatestNewsRefreshed(List<News> latestNews)
-        {
-            latestNewsList = latestNews;
-        }
-
-        protected override void OnAppearing()
-        {
-            AppLog.writeLog(TAG, "onAppearing");
-            base.OnAppearing();
             MessagingCenter.Subscribe<string>(this, "IsGestureEnabled_False", (arg) =>
             {
                 IsGestureEnabled = false;

@@ -31,6 +31,12 @@ namespace Quaveno
 
         void initUi()
         {
+            // A rebuild tracks only the rows it makes.
+            postStackLayoutList.Clear();
+            postLabelList.Clear();
+            subPostStackLayoutList.Clear();
+            subPostLabelList.Clear();
+            childStackLayoutList.Clear();
             int i = 0;
             int fontSize = 0, heightDp = 0;
             // Tablets and desktops get larger text and a taller logo than phones.
@@ -61,7 +67,7 @@ namespace Quaveno
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 WidthRequest = (heightDp * Math.Ceiling(drawerImageHeight)),
                 HeightRequest = heightDp,
-                Source = Device.OnPlatform("images/", "ic_logo.png", null),
+                Source = Device.OnPlatform("images/ic_logo.png", "ic_logo.png", null),
                 Aspect = Aspect.AspectFit
             };
 
@@ -127,7 +133,7 @@ namespace Quaveno
                         {
                             HorizontalOptions = LayoutOptions.EndAndExpand,
                             VerticalOptions = LayoutOptions.Center,
-                            Source = Device.OnPlatform("images/", "ic_expand_arrow.png", null),
+                            Source = Device.OnPlatform("images/ic_expand_arrow.png", "ic_expand_arrow.png", null),
                             Aspect = Aspect.AspectFit
                         };
                         postStackInner.Children.Add(expandArrow);

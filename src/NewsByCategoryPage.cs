@@ -58,7 +58,7 @@ namespace Quaveno
 			{
 				Text = "Home",
 				Order = ToolbarItemOrder.Primary,
-				Icon = Device.OnPlatform<string>("images/", "ic_home.png", null)
+				Icon = Device.OnPlatform<string>("images/ic_home.png", "ic_home.png", null)
 			};
 
 			this.ToolbarItems.Add(item1);
@@ -164,7 +164,7 @@ namespace Quaveno
 						{
 							new Image
 							{
-								Source= Device.OnPlatform<string>("images/", "ic_no_net_white.png", null),
+								Source= Device.OnPlatform<string>("images/ic_no_net_white.png", "ic_no_net_white.png", null),
 								Aspect= Aspect.AspectFit,
 								HeightRequest= Device.OnPlatform<int> (30,30,0),
 								WidthRequest= Device.OnPlatform<int> (30,30,0)
@@ -559,6 +559,11 @@ namespace Quaveno
 						{
 							serverErrorUi();
 						}
+						else if (!isRefreshed)
+						{
+							// A failed page load gives its offset back, so the next scroll asks again.
+							offset -= 10;
+						}
 					}
 				}
 				else {
@@ -572,6 +577,7 @@ namespace Quaveno
 					}
 					else {
 						ShowToastHelper.showToast("Error loading news.");
+						offset -= 10;
 					}
 				}
 			}
@@ -587,6 +593,7 @@ namespace Quaveno
 				}
 				else {
 					ShowToastHelper.showToast("Error loading news.");
+					offset -= 10;
 				}
 			}
 			// This cleanup runs after success, an error status or an exception alike, so the

@@ -57,8 +57,8 @@ namespace Quaveno
                 FadeAnimationEnabled = true,
                 RetryDelay = 2000,
                 RetryCount = 2,
-                LoadingPlaceholder = Device.OnPlatform("images/", "ic_loading.png", null),
-                ErrorPlaceholder = Device.OnPlatform("images/", "ic_error.png", null)
+                LoadingPlaceholder = Device.OnPlatform("images/noimg.png", "ic_loading.png", null),
+                ErrorPlaceholder = Device.OnPlatform("images/noimg.png", "ic_error.png", null)
             };
             var onImageTap = new TapGestureRecognizer();
             onImageTap.Tapped += (sender, e) => Navigation.PushAsync(new FullImagePage(news.image));

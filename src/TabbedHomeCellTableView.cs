@@ -48,8 +48,9 @@ namespace Quaveno
 
             innerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(imageWidth) });
             // Text column takes what is left of the screen after 16 of horizontal grid padding,
-            // the image width and 8 more. On a 360 dp phone this is 360 - 16 - 120 - 8 = 216.
-            innerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(dw - 16 - imageWidth - 8) });
+            // the image width and the 12 of column spacing. On a 360 dp phone this is
+            // 360 - 16 - 120 - 12 = 212.
+            innerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(dw - 16 - imageWidth - 12) });
 
             newsImage = new CachedImage()
             {

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using Android.App;
 using Android.Content.PM;
 using Android.Runtime;
@@ -77,13 +78,13 @@ namespace Quaveno.Droid
                 // one-argument form, which is deprecated from 24 on.
                 if ((int)global::Android.OS.Build.VERSION.SdkInt >= 24)
                 {
-                    // The HTML is parsed once here, from the text present at creation. A later
-                    // change to Text is not re-parsed by this renderer.
-                    control.TextFormatted = global::Android.Text.Html.FromHtml(label.Text, global::Android.Text.FromHtmlOptions.ModeLegacy);
+                    // The HTML is parsed here from the text present at creation, and again in
+                    // OnElementPropertyChanged whenever Text changes, as a binding sets it later.
+                    control.TextFormatted = global::Android.Text.Html.FromHtml(label.Text ?? "", global::Android.Text.FromHtmlOptions.ModeLegacy);
                 }
                 else
                 {
-                    control.TextFormatted = global::Android.Text.Html.FromHtml(label.Text);
+                    control.TextFormatted = global::Android.Text.Html.FromHtml(label.Text ?? "");
                 }
 
                 // The line limit is set after TextFormatted, so it applies to the parsed text.
@@ -96,6 +97,18 @@ namespace Quaveno.Droid
             }                    
             
         }     
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+
+            // The base renderer has just shown the new text as it is, so it is parsed as HTML
+            // again; the one-argument form parses as ModeLegacy does.
+            if (e.PropertyName == Label.TextProperty.PropertyName && Control != null)
+            {
+                Control.TextFormatted = global::Android.Text.Html.FromHtml(((HtmlLabel)Element).Text ?? "");
+            }
+        }
     }
 
     public class GetScreenSize_Android : IGetHeightWidthOfPage

@@ -37,6 +37,13 @@ namespace NewsApp.Tests
             Assert.Contains("No internet connection.", app.Run("refresh"));
             app.Phone.Loop.RunFor(System.TimeSpan.FromSeconds(2.5));
             Assert.DoesNotContain("No internet connection.", app.Screen);
+
+            // A dashboard with no latest stories still opens a breaking story, with none related.
+            app.Controller.onLatestNewsRefreshed(new List<News>());
+            app.Run("menu");
+            app.Run("tap Sports");
+            app.Run("tap Home");
+            Assert.Contains("== NewsContentPage: Health", app.Run("tap Health story 3"));
         }
 
         [Fact]
@@ -58,6 +65,12 @@ namespace NewsApp.Tests
             app.Run("tap Sports");
             Assert.Equal(Color.FromHex("0789C0"), label("Sports").TextColor);
             Assert.Equal(Color.White, label("- Politics").TextColor);
+
+            // Hidden and shown again, as behind another screen, the drawer still opens categories.
+            app.Controller.SendDisappearing();
+            app.Controller.SendAppearing();
+            app.Run("menu");
+            Assert.Contains("== NewsByCategoryPage\ntoolbar: Home\nHealth", app.Run("tap Health"));
         }
 
         [Fact]
