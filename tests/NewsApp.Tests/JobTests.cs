@@ -70,7 +70,8 @@ namespace NewsApp.Tests
             app.Controller.SendDisappearing();
             app.Controller.SendAppearing();
             app.Run("menu");
-            Assert.Contains("== NewsByCategoryPage\ntoolbar: Home\nHealth", app.Run("tap Health"));
+            app.Run("tap Health");
+            app.WaitFor("- Health story 3 |");
         }
 
         [Fact]
