@@ -19,6 +19,9 @@ namespace NewsApp.Tests
     {
         static readonly Lazy<string> server = new Lazy<string>(() =>
         {
+            // The test thread waits on the main loop while the server, the HTTP answers and the
+            // app's timers share the pool: enough threads at once keep a timer from running late.
+            System.Threading.ThreadPool.SetMinThreads(16, 16);
             var app = NewsServer.Create(new[] { "--urls", "http://127.0.0.1:0" });
             app.StartAsync().GetAwaiter().GetResult();
             return app.Urls.First() + "/";
