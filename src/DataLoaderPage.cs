@@ -119,7 +119,7 @@ namespace Quaveno
         /// Disables the button while the bounce animation runs, so repeated taps during the
         /// animation start only one reload.
         /// </summary>
-        async void onreloadButtonClicked(object sender, EventArgs e)
+        async void onReloadButtonClicked(object sender, EventArgs e)
         {
             reloadButton.IsEnabled = false;
             await reloadButton.ScaleTo(1.2, 250, Easing.BounceOut);
@@ -440,7 +440,7 @@ namespace Quaveno
                 BackgroundColor = Color.FromHex("0789C0"),
                 HorizontalOptions = LayoutOptions.Center
             };
-            var stackLayoutTwo = new StackLayout()
+            var buttonLayout = new StackLayout()
             {
                 Padding = new Thickness(0, 100, 0, 0),
                 Children = { reloadButton }
@@ -448,14 +448,14 @@ namespace Quaveno
 
             // A new button is created on every error, so each handler is attached to a fresh
             // instance and never added twice.
-            reloadButton.Clicked += onreloadButtonClicked;
+            reloadButton.Clicked += onReloadButtonClicked;
             var stackLayout = new StackLayout
             {
                 Children =
                 {
                     errImage,
                     new Label { HorizontalTextAlignment = TextAlignment.Center,TextColor = Color.FromHex("#212121"),Text = errMessage,},
-                    stackLayoutTwo
+                    buttonLayout
                 },
                 VerticalOptions = LayoutOptions.CenterAndExpand
             };
@@ -481,7 +481,7 @@ namespace Quaveno
                 if (category.child.Count > 0)
                 {
                     //parent with child
-                    Category category2 = new Category
+                    Category parentCategory = new Category
                     {
                         id = category.id,
                         slug = category.slug,
@@ -491,14 +491,14 @@ namespace Quaveno
                         parentId = null
                     };
 
-                    if (!string.IsNullOrEmpty(category2.nepalias_en))
+                    if (!string.IsNullOrEmpty(parentCategory.nepalias_en))
                     {
-                        dbHelper.insertIntoCategoryTable(category2);
+                        dbHelper.insertIntoCategoryTable(parentCategory);
                     }
 
                     foreach (Category subCategory in category.child)
                     {
-                        Category subNewsType = new Category()
+                        Category childCategory = new Category()
                         {
                             id = subCategory.id,
                             slug = subCategory.slug,
@@ -510,16 +510,16 @@ namespace Quaveno
 
                         // A child is still inserted even when its parent row was skipped for
                         // having an empty name, as long as the parent id is non-empty.
-                        if (!string.IsNullOrEmpty(subNewsType.parentId) && !string.IsNullOrEmpty(subNewsType.nepalias_en))
+                        if (!string.IsNullOrEmpty(childCategory.parentId) && !string.IsNullOrEmpty(childCategory.nepalias_en))
                         {
-                            dbHelper.insertIntoCategoryTable(subNewsType);
+                            dbHelper.insertIntoCategoryTable(childCategory);
                         }
                     }
                 }
                 else
                 {
                     //parent without child
-                    Category category1 = new Category
+                    Category leafCategory = new Category
                     {
                         id = category.id,
                         slug = category.slug,
@@ -528,9 +528,9 @@ namespace Quaveno
                         hasChild = false,
                         parentId = null
                     };
-                    if (!string.IsNullOrEmpty(category1.nepalias_en))
+                    if (!string.IsNullOrEmpty(leafCategory.nepalias_en))
                     {
-                        dbHelper.insertIntoCategoryTable(category1);
+                        dbHelper.insertIntoCategoryTable(leafCategory);
                     }
                 }
             }

@@ -452,7 +452,7 @@ namespace Quaveno
 					reloadButton
 				}
 			};
-			reloadButton.Clicked += onreloadButtonClicked;
+			reloadButton.Clicked += onReloadButtonClicked;
 			var stack = new StackLayout
 			{
 				VerticalOptions = LayoutOptions.CenterAndExpand,
@@ -475,7 +475,7 @@ namespace Quaveno
 			Content = stack;
 		}
 
-		async void onreloadButtonClicked(object sender, EventArgs e)
+		async void onReloadButtonClicked(object sender, EventArgs e)
 		{
 			// The button is disabled during the half-second animation so repeated taps don't start
 			// several loads.
