@@ -98,8 +98,8 @@ namespace Quaveno
 
 			foreach (News news in breakingNews) {
 				string createdAt = "";
-				bool containsDigit = Regex.IsMatch (news.created, "[A-Za-z]");
-				if (containsDigit) {
+				bool containsLetter = Regex.IsMatch (news.created, "[A-Za-z]");
+				if (containsLetter) {
 					createdAt = news.created;
 				} else {
 					createdAt = DateConverter.getConvertedDate(news.created);
@@ -141,8 +141,8 @@ namespace Quaveno
 
 			foreach (News news in latestNewsList) {
 				string createdAt = "";
-				bool containsDigit = Regex.IsMatch (news.created, "[A-Za-z]");
-				if (containsDigit) {
+				bool containsLetter = Regex.IsMatch (news.created, "[A-Za-z]");
+				if (containsLetter) {
 					createdAt = news.created;
 				} else {
 					createdAt = DateConverter.getConvertedDate(news.created);
@@ -594,16 +594,14 @@ namespace Quaveno
 			selectedApi = api;
 			switch (api) {
 			case Api.LatestNews:
-				var getResponseController = new GetResponseController (new HttpServerConnectorDto () {
+				new GetResponseController (new HttpServerConnectorDto () {
 					urlToConnect = ApiConstants.URL_LATEST_NEWS
-				}, this);
-				getResponseController.connectWithServer ();
+				}, this).connectWithServer ();
 				break;
 			case Api.BreakingNews:
-				var getResponseController2 = new GetResponseController (new HttpServerConnectorDto () {
+				new GetResponseController (new HttpServerConnectorDto () {
 					urlToConnect = ApiConstants.URL_BREAKING_NEWS
-				}, this);
-				getResponseController2.connectWithServer ();
+				}, this).connectWithServer ();
 				break;
 			}
 
@@ -628,13 +626,13 @@ namespace Quaveno
 					}
 				}
 				if(position <= 2){
-					int intI = 0;
+					int count = 0;
 					try{
-						foreach (News newss in newsList) {
-							if (intI < 5) {
-								subNewsList.Add (newss);
+						foreach (News item in newsList) {
+							if (count < 5) {
+								subNewsList.Add (item);
 							}
-							intI += 1;
+							count += 1;
 						}
 					}catch(Exception e){
 						AppLog.writeLog (TAG, "Exception::position<=2::" + e.Message);
@@ -733,8 +731,7 @@ namespace Quaveno
 				try{
 					NewsResponse newsResponse = JsonConvert.DeserializeObject<NewsResponse> (response);
 					if (newsResponse != null) {
-						List<News> latestNewsList = new List<News>();
-						latestNewsList = newsResponse.data;
+						List<News> latestNewsList = newsResponse.data;
 						if (latestNewsList.Count > 0) {
 							// A new collection is created and reassigned to the list view instead
 							// of clearing the old one in place.
