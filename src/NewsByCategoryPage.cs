@@ -54,16 +54,16 @@ namespace Quaveno
 		void addToolbarItems()
 		{
 
-			var item1 = new ToolbarItem
+			var homeItem = new ToolbarItem
 			{
 				Text = "Home",
 				Order = ToolbarItemOrder.Primary,
 				Icon = Device.OnPlatform<string>("images/ic_home.png", "ic_home.png", null)
 			};
 
-			this.ToolbarItems.Add(item1);
+			this.ToolbarItems.Add(homeItem);
 
-			item1.Clicked += onHomeItemClicked;
+			homeItem.Clicked += onHomeItemClicked;
 
 		}
 
@@ -211,7 +211,7 @@ namespace Quaveno
 			relativeLayout.Children.Add(newsListLayout,
 								  Constraint.RelativeToParent((RelativeLayout parent) =>   parent.X),
 								  Constraint.RelativeToParent((parent) => parent.Y),
-								  Constraint.RelativeToParent((Parent) => Parent.Width),
+								  Constraint.RelativeToParent((parent) => parent.Width),
 								  Constraint.RelativeToParent((parent) => parent.Height));
 			relativeLayout.Children.Add(navigationBar,
 								  Constraint.RelativeToParent((RelativeLayout parent) => parent.X),
@@ -315,7 +315,7 @@ namespace Quaveno
 			this.firstLoad = firstLoad;
 			// Pages are ten items wide: a refresh or first load starts again at offset 0, and each
 			// scroll load moves on by 10. For example, the third page is requested with offset 20.
-			if (isRefreshed | firstLoad)
+			if (isRefreshed || firstLoad)
 			{
 				offset = 0;
 			}
@@ -333,19 +333,19 @@ namespace Quaveno
 		void onItemAppearing(object sender, ItemVisibilityEventArgs e)
 		{
 			var item = e.Item as News;
-			News item2ndLastEntry = null;
+			News secondLastItem = null;
 			if (newsList.Count > 1)
 			{
-				item2ndLastEntry = newsList[newsList.Count - 2];
+				secondLastItem = newsList[newsList.Count - 2];
 			}
 			else if (newsList.Count == 1)
 			{
-				item2ndLastEntry = newsList[0];
+				secondLastItem = newsList[0];
 			}
 			// The next page is requested when the second-to-last item appears, so loading starts
 			// before the reader hits the end. The footer and refresh checks stop a second request
 			// while one is running.
-			if (object.ReferenceEquals(item, item2ndLastEntry) && !footerLoading.IsRunning && !newsListView.IsRefreshing)
+			if (object.ReferenceEquals(item, secondLastItem) && !footerLoading.IsRunning && !newsListView.IsRefreshing)
 			{
 				if (NetworkConnectionHelper.isNetworkAvailable())
 				{
@@ -522,16 +522,14 @@ namespace Quaveno
 		{
 			try
 			{
-				var webServicesResponseList = JsonConvert.DeserializeObject<NewsResponse>(response);
+				var newsResponse = JsonConvert.DeserializeObject<NewsResponse>(response);
 
-				if (webServicesResponseList != null)
+				if (newsResponse != null)
 				{
-					if (webServicesResponseList.status.Equals("success", StringComparison.OrdinalIgnoreCase))
+					if (newsResponse.status.Equals("success", StringComparison.OrdinalIgnoreCase))
 					{
-						List<News> newsListFromJson = new List<News>();
-
-						newsListFromJson = webServicesResponseList.data;
-						totalNews = webServicesResponseList.total;
+						List<News> newsListFromJson = newsResponse.data;
+						totalNews = newsResponse.total;
 						if (newsListFromJson.Count > 0)
 						{
 							// A refresh or first load replaces the collection rather than
