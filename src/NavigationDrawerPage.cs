@@ -10,18 +10,17 @@ namespace Quaveno
         static string TAG = "NavigationDrawerPage";
         List<StackLayout> postStackLayoutList, subPostStackLayoutList, childStackLayoutList;
         List<BoxView> postSelectorList, subPostSelectorList;
-        List<Xamarin.Forms.Label> postLabelList, subPostLabelList;
+        List<Label> postLabelList, subPostLabelList;
         List<Category> categoryList;
 
         public NavigationDrawerPage(List<Category> categoryList)
         {
             Title = "Sample News";
             BackgroundColor = Color.FromHex("0789C0");
-            this.categoryList = new List<Category>();
             postStackLayoutList = new List<StackLayout>();
-            postLabelList = new List<Xamarin.Forms.Label>();
+            postLabelList = new List<Label>();
             subPostStackLayoutList = new List<StackLayout>();
-            subPostLabelList = new List<Xamarin.Forms.Label>();
+            subPostLabelList = new List<Label>();
             childStackLayoutList = new List<StackLayout>();
             postSelectorList = new List<BoxView>();
             subPostSelectorList = new List<BoxView>();
@@ -51,21 +50,21 @@ namespace Quaveno
                 heightDp = 80;
             }
 
-            StackLayout listViewDummy = new StackLayout()
+            StackLayout categoryListStack = new StackLayout()
             {
                 Padding = new Thickness(0, 8, 0, 10),
                 Spacing = 0
             };
 
-            int TITLE_HEIGHT = GetHeightWidthHelper.pxToDp(108);
+            int titleHeight = GetHeightWidthHelper.pxToDp(108);
             // This is the logo's width-to-height ratio measured in dp. If the conversion is
             // proportional, 512 / 108 is about 4.74, which is rounded up to 5, so a phone logo
             // requests 60 × 5 = 300 wide and 60 high.
-            double drawerImageHeight = (double)GetHeightWidthHelper.pxToDp(512) / TITLE_HEIGHT;
+            double logoAspectRatio = (double)GetHeightWidthHelper.pxToDp(512) / titleHeight;
             Image drawerHeaderImage = new Image
             {
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
-                WidthRequest = (heightDp * Math.Ceiling(drawerImageHeight)),
+                WidthRequest = (heightDp * Math.Ceiling(logoAspectRatio)),
                 HeightRequest = heightDp,
                 Source = Device.OnPlatform("images/ic_logo.png", "ic_logo.png", null),
                 Aspect = Aspect.AspectFit
@@ -74,7 +73,7 @@ namespace Quaveno
             BoxView line = new BoxView { Color = Color.White, HeightRequest = 10 };
 
             // The fixed black band sits above the white logo area at the top of the drawer.
-            StackLayout redDummyStack = new StackLayout
+            StackLayout headerStack = new StackLayout
             {
                 Children = {
                     new StackLayout () {
@@ -91,14 +90,12 @@ namespace Quaveno
                 }
             };
 
-            StackLayout menuStack = redDummyStack;
-
-            foreach (Category newsType in categoryList)
+            foreach (Category category in categoryList)
             {
                 // Categories without an English name get no row, no sublist and no tap handler.
-                if (newsType.nepalias_en != null)
+                if (category.nepalias_en != null)
                 {
-                    Xamarin.Forms.Label postLabel = new Xamarin.Forms.Label
+                    Label postLabel = new Label
                     {
                         Text = categoryList[i].nepalias_en,
                         TextColor = Color.White,
@@ -127,7 +124,7 @@ namespace Quaveno
                     };
                     // The arrow is added only for categories that have subcategories, which are
                     // also the ones whose tap opens a sublist instead of selecting.
-                    if (newsType.child.Count > 0)
+                    if (category.child.Count > 0)
                     {
                         Image expandArrow = new Image
                         {
@@ -150,8 +147,8 @@ namespace Quaveno
                         Padding = new Thickness(0),
                         IsVisible = false
                     };
-                    TapGestureRecognizer posttGestureRecognizer = new TapGestureRecognizer();
-                    List<Category> subCategories = newsType.child;
+                    TapGestureRecognizer postGestureRecognizer = new TapGestureRecognizer();
+                    List<Category> subCategories = category.child;
                     if (subCategories.Count > 0)
                     {
                         // ToList iterates over a copy of the child list, so the loop walks a fixed
@@ -159,7 +156,7 @@ namespace Quaveno
                         foreach (Category subcategory in subCategories.ToList())
                         {
                             TapGestureRecognizer subTapGestureRecognizer = new TapGestureRecognizer();
-                            Xamarin.Forms.Label subpostLabel = new Xamarin.Forms.Label
+                            Label subPostLabel = new Label
                             {
                                 Text = "- " + subcategory.nepalias_en,
                                 TextColor = Color.White,
@@ -172,16 +169,16 @@ namespace Quaveno
                                 WidthRequest = 10,
                                 IsVisible = false
                             };
-                            StackLayout subpostStack = new StackLayout
+                            StackLayout subPostStack = new StackLayout
                             {
                                 HorizontalOptions = LayoutOptions.FillAndExpand,
                                 Padding = new Thickness(50, 8, 0, 8),
-                                Children = { subpostLabel }
+                                Children = { subPostLabel }
                             };
-                            StackLayout subpostStackInner = new StackLayout
+                            StackLayout subPostStackInner = new StackLayout
                             {
                                 Orientation = StackOrientation.Horizontal,
-                                Children = { subpostStack },
+                                Children = { subPostStack },
                                 Padding = new Thickness(0),
                                 Spacing = 0
                             };
@@ -194,9 +191,9 @@ namespace Quaveno
                                     // Each tap handler captures its own row and label, and matches
                                     // them against the shared lists by reference to decide which
                                     // one gets the light background and blue text.
-                                    if (subpostStack.Equals(stackLayout))
+                                    if (subPostStack.Equals(stackLayout))
                                     {
-                                        subpostStack.BackgroundColor = Color.FromHex("e8e8e8");
+                                        subPostStack.BackgroundColor = Color.FromHex("e8e8e8");
 
                                         // Choosing a subcategory clears the highlight on every
                                         // top-level row and label, mirroring the category handler,
@@ -204,17 +201,17 @@ namespace Quaveno
                                         foreach (StackLayout substackLayout in postStackLayoutList)
                                         {
                                             substackLayout.BackgroundColor = Color.FromHex("0789C0");
-                                            foreach (Xamarin.Forms.Label label in postLabelList)
+                                            foreach (Label label in postLabelList)
                                             {
                                                 label.TextColor = Color.White;
                                             }
                                         }
-                                        foreach (Xamarin.Forms.Label label in subPostLabelList)
+                                        foreach (Label label in subPostLabelList)
                                         {
                                             label.TextColor = Color.White;
-                                            if (label.Equals(subpostLabel))
+                                            if (label.Equals(subPostLabel))
                                             {
-                                                subpostLabel.TextColor = Color.FromHex("0789C0");
+                                                subPostLabel.TextColor = Color.FromHex("0789C0");
                                             }
                                         }
                                     }
@@ -226,26 +223,26 @@ namespace Quaveno
                                 // highlight loop.
                                 MessagingCenter.Send<NavigationDrawerPage, Category>(this, "subNewsType Tapped", subcategory);
                             };
-                            subpostStack.GestureRecognizers.Add(subTapGestureRecognizer);
+                            subPostStack.GestureRecognizers.Add(subTapGestureRecognizer);
 
-                            subPostStackLayoutList.Add(subpostStack);
-                            subPostLabelList.Add(subpostLabel);
-                            childStack.Children.Add(subpostStackInner);
+                            subPostStackLayoutList.Add(subPostStack);
+                            subPostLabelList.Add(subPostLabel);
+                            childStack.Children.Add(subPostStackInner);
                         
                         }
                     }
                     // The sublist is placed right after its category row, so expanding it pushes
                     // the following categories down.
                     childStackLayoutList.Add(childStack);
-                    listViewDummy.Children.Add(postStack);
-                    listViewDummy.Children.Add(childStack);
+                    categoryListStack.Children.Add(postStack);
+                    categoryListStack.Children.Add(childStack);
 
-                    posttGestureRecognizer.Tapped += (s, e) =>
+                    postGestureRecognizer.Tapped += (s, e) =>
                     {
                         // Highlighting applies only to leaf categories; tapping a category with
                         // children just opens or closes its sublist and leaves the current
                         // selection highlighted.
-                        if (newsType.child.Count == 0)
+                        if (category.child.Count == 0)
                         {
                             foreach (StackLayout stackLayout in postStackLayoutList)
                             {
@@ -259,12 +256,12 @@ namespace Quaveno
                                     foreach (StackLayout substackLayout in subPostStackLayoutList)
                                     {
                                         substackLayout.BackgroundColor = Color.FromHex("0789C0");
-                                        foreach (Xamarin.Forms.Label subLabel in subPostLabelList)
+                                        foreach (Label subLabel in subPostLabelList)
                                         {
                                             subLabel.TextColor = Color.White;
                                         }
                                     }
-                                    foreach (Xamarin.Forms.Label label in postLabelList)
+                                    foreach (Label label in postLabelList)
                                     {
                                         label.TextColor = Color.White;
                                         if (label.Equals(postLabel))
@@ -278,9 +275,9 @@ namespace Quaveno
                         // A category with no subcategories is a leaf: it is reported to the rest
                         // of the app and the handler stops, so the expand/collapse loop below only
                         // ever runs for categories that have children.
-                        if (newsType.child.Count == 0)
+                        if (category.child.Count == 0)
                         {
-                            MessagingCenter.Send<NavigationDrawerPage, Category>(this, "newsType Tapped", newsType);
+                            MessagingCenter.Send<NavigationDrawerPage, Category>(this, "newsType Tapped", category);
                             return;
                         }
 
@@ -295,7 +292,7 @@ namespace Quaveno
                                 stackLayout.IsVisible = false; 
                         }
                     };
-                    postStackInner.GestureRecognizers.Add(posttGestureRecognizer);
+                    postStackInner.GestureRecognizers.Add(postGestureRecognizer);
                 }
                 i++;
             }
@@ -306,9 +303,9 @@ namespace Quaveno
                 Padding = new Thickness(0),
                 Spacing = 0,
                 Children = { 
-                    menuStack, 
+                    headerStack, 
                     new ScrollView{ 
-                        Content = listViewDummy
+                        Content = categoryListStack
                     }
                 }
             };
