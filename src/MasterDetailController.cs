@@ -27,9 +27,8 @@ namespace Quaveno
 
             // Sets a flag in the app properties that marks the loader as complete.
             Application.Current.Properties["loadingComplete"] = true;
-            var navPage = new NavigationDrawerPage(categoryList);
             MasterBehavior = MasterBehavior.Default;
-            Master = navPage;
+            Master = new NavigationDrawerPage(categoryList);
             Detail = new NavigationPage(new DashboardPage(bannerList, latestNewsList,breakingNewsList, facebookMedia, twitterMedia, this))
             {
                 BarBackgroundColor = Color.White,
@@ -74,7 +73,7 @@ namespace Quaveno
             // Rebuilds the dashboard from the lists held in the fields. Because the refresh
             // callbacks update those fields, the new dashboard picks up refreshed news rather than
             // the startup data.
-            MessagingCenter.Subscribe<NewsByCategoryPage, string>(this, "Dashboard Tapped", (arg1, arg2) =>
+            MessagingCenter.Subscribe<NewsByCategoryPage, string>(this, "Dashboard Tapped", (sender, arg) =>
             {
                 Detail = new NavigationPage(new DashboardPage(bannerList, latestNewsList,breakingNewsList, facebookMedia, twitterMedia, this))
                 {
@@ -85,9 +84,9 @@ namespace Quaveno
             });
 
 
-            MessagingCenter.Subscribe<NavigationDrawerPage, Category>(this, "newsType Tapped", (arg1, arg2) =>
+            MessagingCenter.Subscribe<NavigationDrawerPage, Category>(this, "newsType Tapped", (sender, category) =>
             {
-                Detail = new NavigationPage(new NewsByCategoryPage(arg2))
+                Detail = new NavigationPage(new NewsByCategoryPage(category))
                 {
                     BarBackgroundColor = Color.White,
                     BarTextColor = Color.FromHex("0789C0")
@@ -96,9 +95,9 @@ namespace Quaveno
                 IsPresented = false;
             });
 
-            MessagingCenter.Subscribe<NavigationDrawerPage, Category>(this, "subNewsType Tapped", (arg1, arg2) =>
+            MessagingCenter.Subscribe<NavigationDrawerPage, Category>(this, "subNewsType Tapped", (sender, category) =>
             {
-                Detail = new NavigationPage(new NewsByCategoryPage(arg2))
+                Detail = new NavigationPage(new NewsByCategoryPage(category))
                 {
                     BarBackgroundColor = Color.White,
                     BarTextColor = Color.FromHex("0789C0")
