@@ -49,9 +49,9 @@ namespace Quaveno
 
                     // Height keeps the picture's aspect ratio at screen width, e.g. 360 dp wide
                     // and a 1200x800 image gives 240.
-                    double calculateHeight = screenWidth * ((double)height / (double)width);
+                    double calculatedHeight = screenWidth * ((double)height / width);
                     coverImage.WidthRequest = screenWidth;
-                    coverImage.HeightRequest = calculateHeight;
+                    coverImage.HeightRequest = calculatedHeight;
                 };
                 coverImage.Error += (object sender, FFImageLoading.Forms.CachedImageEvents.ErrorEventArgs args) =>
                 {
@@ -64,7 +64,7 @@ namespace Quaveno
                     FontSize = 18,
                 };
                 nameLabel.SetBinding(Label.TextProperty, "name");
-                var ImageAndLabelStackLayout = new StackLayout
+                var imageAndLabelStackLayout = new StackLayout
                 {
                     Orientation = StackOrientation.Vertical,
                     Children = {
@@ -80,7 +80,7 @@ namespace Quaveno
                 {
                     Content = new ScrollView
                     {
-                        Content = ImageAndLabelStackLayout
+                        Content = imageAndLabelStackLayout
                     },
 
                 };
