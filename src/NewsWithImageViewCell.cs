@@ -36,7 +36,7 @@ namespace Quaveno
 
             // Screen width in dp, read once at construction, so a later rotation does not resize
             // cells that already exist.
-            var dw = GetHeightWidthHelper.pxToDp(GetHeightWidthHelper.getScreenWidth());
+            var screenWidth = GetHeightWidthHelper.pxToDp(GetHeightWidthHelper.getScreenWidth());
 
             var innerGrid = new Grid
             {
@@ -50,7 +50,7 @@ namespace Quaveno
             // Text column takes what is left of the screen after 16 of horizontal grid padding,
             // the image width and the 12 of column spacing. On a 360 dp phone this is
             // 360 - 16 - 120 - 12 = 212.
-            innerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(dw - 16 - imageWidth - 12) });
+            innerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(screenWidth - 16 - imageWidth - 12) });
 
             newsImage = new CachedImage()
             {
@@ -214,12 +214,12 @@ namespace Quaveno
         Label categoryLabel;
         public FirstViewCell()
         {
-            var dw = GetHeightWidthHelper.pxToDp(GetHeightWidthHelper.getScreenWidth());
+            var screenWidth = GetHeightWidthHelper.pxToDp(GetHeightWidthHelper.getScreenWidth());
            
             newsImage = new CachedImage()
             {
                 BackgroundColor = Color.FromHex("efefef"),
-                HeightRequest = dw * 0.6,
+                HeightRequest = screenWidth * 0.6,
                 Aspect = Aspect.AspectFill,
                 DownsampleToViewSize = true,
                 DownsampleUseDipUnits = true,
