@@ -31,22 +31,19 @@ namespace Quaveno.Droid
         {
             base.OnElementChanged(e);
 
-            Android.Widget.TextView control = null;
-
             var formsLabel = (CustomTruncLabel)Element;
 
             // Settings are applied only when the native control exists. Changes made after the
             // element is attached are not re-applied.
             if (Control != null)
             {
-                control = Control;
-                control.SetMaxLines(formsLabel.MaxLines);
-                control.Ellipsize = global::Android.Text.TextUtils.TruncateAt.End;
+                Control.SetMaxLines(formsLabel.MaxLines);
+                Control.Ellipsize = global::Android.Text.TextUtils.TruncateAt.End;
 
                // SetLineSpacing(add, mult) adds 5 px between lines and keeps the multiplier at 1.
                if(formsLabel.lineSpacing)
                 {
-                    control.SetLineSpacing(5, 1);
+                    Control.SetLineSpacing(5, 1);
                 }
             }          
         }
@@ -63,15 +60,11 @@ namespace Quaveno.Droid
 
             HtmlLabel label = (HtmlLabel)Element;
 
-            global::Android.Widget.TextView control = null;
-
             if (Control != null)
             {             
-                control = Control;
-
                 if (label.doEllipsize)
                 {
-                    control.Ellipsize = global::Android.Text.TextUtils.TruncateAt.End;
+                    Control.Ellipsize = global::Android.Text.TextUtils.TruncateAt.End;
                 }
 
                 // The FromHtml overload with flags exists from API 24. Older devices need the
@@ -80,19 +73,19 @@ namespace Quaveno.Droid
                 {
                     // The HTML is parsed here from the text present at creation, and again in
                     // OnElementPropertyChanged whenever Text changes, as a binding sets it later.
-                    control.TextFormatted = global::Android.Text.Html.FromHtml(label.Text ?? "", global::Android.Text.FromHtmlOptions.ModeLegacy);
+                    Control.TextFormatted = global::Android.Text.Html.FromHtml(label.Text ?? "", global::Android.Text.FromHtmlOptions.ModeLegacy);
                 }
                 else
                 {
-                    control.TextFormatted = global::Android.Text.Html.FromHtml(label.Text ?? "");
+                    Control.TextFormatted = global::Android.Text.Html.FromHtml(label.Text ?? "");
                 }
 
                 // The line limit is set after TextFormatted, so it applies to the parsed text.
-                control.SetMaxLines(label.MaxLines);
+                Control.SetMaxLines(label.MaxLines);
 
                 if(label.lineSpacing)
                 {
-                    control.SetLineSpacing(10,1);
+                    Control.SetLineSpacing(10,1);
                 }
             }                    
             
@@ -148,8 +141,8 @@ namespace Quaveno.Droid
             // Uri.Parse does not validate. If no app handles the resulting intent, starting the
             // activity can throw.
             var uriUrl = global::Android.Net.Uri.Parse(url);
-            var sendIntent = new Intent(Intent.ActionView, uriUrl);
-            Forms.Context.StartActivity(Intent.CreateChooser(sendIntent, "Open via"));
+            var browserIntent = new Intent(Intent.ActionView, uriUrl);
+            Forms.Context.StartActivity(Intent.CreateChooser(browserIntent, "Open via"));
         }
 
     }
@@ -158,12 +151,11 @@ namespace Quaveno.Droid
     {
         public bool isNetworkAvailable()
         {
-            var context = Forms.Context;
             // Only the active network is checked. IsConnectedOrConnecting is also true while a
             // connection is still being set up.
             var connectivityManager = Forms.Context.GetSystemService("connectivity") as global::Android.Net.ConnectivityManager;
-            var activeNetworkStateObject = connectivityManager.ActiveNetworkInfo;
-            return activeNetworkStateObject != null && activeNetworkStateObject.IsConnectedOrConnecting;
+            var activeNetwork = connectivityManager.ActiveNetworkInfo;
+            return activeNetwork != null && activeNetwork.IsConnectedOrConnecting;
         }
     }
 
@@ -196,12 +188,12 @@ namespace Quaveno.Droid
 
         public void dismissProgressDialog(object progressDialog)
         {
-            var progressDialog1 = (global::Android.App.ProgressDialog)progressDialog;
+            var nativeDialog = (global::Android.App.ProgressDialog)progressDialog;
             // Dismisses only a dialog that is currently showing. The cast happens before the null
             // check, which is fine because casting null gives null.
-            if (progressDialog != null && progressDialog1.IsShowing)
+            if (progressDialog != null && nativeDialog.IsShowing)
             {
-                progressDialog1.Dismiss();
+                nativeDialog.Dismiss();
             }
         }
 
